@@ -82,12 +82,12 @@ namespace CoreUtil
         /// Keep the two lists aligned when adding or moving a column.
         /// </summary>
         public static readonly string ActionSelectColumns =
-              "ActionID"
-            + ", PatientID"
+              "Actions.ActionID"
+            + ", Actions.PatientID"
             + ", GUID"
             + ", DateTime"
             + ", SectionID"
-            + ", SessionID"
+            + ", Actions.SessionID"
             + ", ItemID"
             + ", Comments"
             + ", Changeable"
@@ -153,6 +153,7 @@ namespace CoreUtil
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void LogAppPermissions(AppPermission[] ap)
         {
+            System.Diagnostics.Trace.WriteLine(FormatAppPermissions(ap));
         }
 
         #endregion
@@ -170,12 +171,12 @@ namespace CoreUtil
             StringBuilder sb = new StringBuilder();
             sb.Append("SELECT DISTINCT ");
             sb.Append(
-                  "ActionID"
-                + ", PatientID"
+                  "Actions.ActionID"
+                + ", Actions.PatientID"
                 + ", GUID"
                 + ", DateTime"
                 + ", SectionID"
-                + ", SessionID"
+                + ", Actions.SessionID"
                 + ", ItemID"
                 + ", "
             );
@@ -211,7 +212,7 @@ namespace CoreUtil
             if (DBPrefix != null && !DBPrefix.Equals(""))
                 sb.Append(" INNER JOIN " +  DBPrefix + " ON Actions.ActionID = "+ DBPrefix + ".ActionID");
 
-            sb.Append(" WHERE (PatientID=" + PatientID + ")");
+            sb.Append(" WHERE (Actions.PatientID=" + PatientID + ")");
 
             // Must come after the WHERE clause, because the filter conditions extend it.
             ActionQueryParms.AddActionQueryParms(sb, ActionFilter, SQLUtilityCE.MinSqlDate);
@@ -311,7 +312,7 @@ namespace CoreUtil
             string s;
             s = "SELECT Actions.* FROM Actions ";
             s += "INNER JOIN " + DBPrefix + " ON " + DBPrefix + ".ReplaceID = Actions.ActionID ";
-            s += "WHERE Actions.ActionID <> Actions.ReplaceID ";
+            s += "WHERE " + DBPrefix + ".ActionID <> " + DBPrefix + ".ReplaceID ";
             s += "AND Actions.Deleted=0 ";
             s += "AND (Actions.ReplaceID IS NULL OR (Actions.ReplaceID = Actions.ActionID)) ";
             s += "ORDER BY Actions.DateTime Desc";
