@@ -166,7 +166,9 @@ namespace CoreUtil
                 {
                     if ((o is UInt64) || (o is System.Decimal))
                     {
-                        dt = new DateTime(Convert.ToInt64(o));
+                        // A count that is negative or past DateTime's tick range gives defaultValue.
+                        try { dt = new DateTime(Convert.ToInt64(o)); }
+                        catch (Exception) { return defaultValue; }
                     }
                     else
                     {
