@@ -329,10 +329,9 @@ namespace CoreUtil
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string BuildPatientsFromSessionsQuery(string DBPrefix, int[] SessionIDs)
         {
-            // The short strings are pieces for the prefixed form; idx is ".SessionID = ".
             // SessionIDs must hold at least one ID. Example with Journal and {5, 9}: WHERE
             // ((Journal.SessionID = 5) OR (Journal.SessionID = 9)).
-            string s = "SELECT DISTINCT Patients.", t = ".", u = ", ", v = " WHERE ((", idx = t + "SessionID = ", Or = " OR (";
+            string s = "SELECT DISTINCT Patients.";
 
             // With no prefix, SessionID is read from Actions and the patients are joined to it.
             if (DBPrefix == null)
@@ -343,11 +342,11 @@ namespace CoreUtil
             }
             else
             {
-                s += "PatientID" + u + "MRN" + u + "LastName" + u + "FirstName" + u + "Birthdate" + u + "PatientUID FROM " + DBPrefix;
-                s += " INNER JOIN Patients ON " + DBPrefix + ".PatientID = Patients.PatientID" + v;
-                s += DBPrefix + idx + SessionIDs[0] + ")";
+                s += "PatientID, MRN, LastName, FirstName, Birthdate, PatientUID FROM " + DBPrefix;
+                s += " INNER JOIN Patients ON " + DBPrefix + ".PatientID = Patients.PatientID WHERE ((";
+                s += DBPrefix + ".SessionID = " + SessionIDs[0] + ")";
                 for (int i = 1; i < SessionIDs.Length; i++)
-                    s += Or + DBPrefix + idx + SessionIDs[i] + ")";
+                    s += " OR (" + DBPrefix + ".SessionID = " + SessionIDs[i] + ")";
             }
 
             // Closes the outer parenthesis opened before the first session condition.
