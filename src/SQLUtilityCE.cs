@@ -213,7 +213,7 @@ namespace CoreUtil
 
                 if (o is System.Decimal) return ((((System.Decimal)o) % 2) == 1);
 
-                return (((byte)((object)o)) % 2) == 1;
+                return (((byte)o) % 2) == 1;
             }
             catch (Exception) { }
 
@@ -292,7 +292,7 @@ namespace CoreUtil
         public static object GetSQLData(Guid? guid)
         {
             // Guid.Empty is stored as NULL, the same as a null Guid.
-            return (guid == null) ? DBNull.Value : (((Guid)guid) == Guid.Empty) ? DBNull.Value : (object)guid;
+            return (guid == null) ? DBNull.Value : (guid == Guid.Empty) ? DBNull.Value : (object)guid;
         }
 
         #endregion
