@@ -451,8 +451,7 @@ namespace CoreUtil
             if (PermissionIDs == null)
                 return "";
 
-            string str = "";
-            str = "[ ";
+            string str = "[ ";
 
             for (int i = 0; i < PermissionIDs.Length; i++)
                 str += PermissionIDs[i] + " ";

@@ -27,7 +27,7 @@ namespace CoreUtil
 
                 return resMan.GetString(resourceName) ?? resourceName;
             }
-            catch (Exception e)
+            catch (Exception)
             { 
                 return resourceName;
             }
